@@ -68,8 +68,15 @@ namespace KillProcess
                         return;
                     }
 
-                    process.Kill();
-                    Console.WriteLine("Process killed: " + args[1]);
+                    try
+                    {
+                        process.Kill();
+                        Console.WriteLine("Process killed: " + args[1]);
+                    }
+                    catch
+                    {
+                        Console.WriteLine("Process could not be killed: " + args[1]);
+                    }
                 }
                     // Parameter -name
                 else if (args[0].ToLower() == "-name")
@@ -91,8 +98,15 @@ namespace KillProcess
                                 // The Id is stored before Kill, so the printed number comes from
                                 // the process as it was found.
                                 int pidNumber = p.Id;
-                                p.Kill();
-                                Console.WriteLine("Process killed: " + pidNumber);
+                                try
+                                {
+                                    p.Kill();
+                                    Console.WriteLine("Process killed: " + pidNumber);
+                                }
+                                catch
+                                {
+                                    Console.WriteLine("Process could not be killed: " + pidNumber);
+                                }
                             }
                         }
                     }
@@ -119,8 +133,15 @@ namespace KillProcess
                                 // argument must be the exact full path.
                                 if (p.MainModule.FileName.ToLower() == args[1].ToLower())
                                 {
-                                    p.Kill();
-                                    Console.WriteLine("Process killed: " + pidNumber);
+                                    try
+                                    {
+                                        p.Kill();
+                                        Console.WriteLine("Process killed: " + pidNumber);
+                                    }
+                                    catch
+                                    {
+                                        Console.WriteLine("Process could not be killed: " + pidNumber);
+                                    }
                                 }
                             }
                             catch

@@ -15,8 +15,23 @@ namespace KillProcess.Tests
 
         static string Run(params string[] args)
         {
-            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "KillProcess.dll"));
+            return Run(new ProcessStartInfo("dotnet"), AppContext.BaseDirectory, args);
+        }
+
+        // Runs a copy of the program as the user nobody, who lacks the rights to end the test's processes.
+        string RunAsNobody(params string[] args)
+        {
+            foreach (string file in new[] { "KillProcess.dll", "KillProcess.runtimeconfig.json" })
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(folder, file), true);
+            File.SetUnixFileMode(folder, (UnixFileMode)0b111_101_101);
+            var info = new ProcessStartInfo("setpriv", new[] { "--reuid=65534", "--regid=65534", "--clear-groups", "dotnet" });
+            return Run(info, folder, args);
+        }
+
+        static string Run(ProcessStartInfo info, string directory, string[] args)
+        {
+            info.RedirectStandardOutput = true;
+            info.ArgumentList.Add(Path.Combine(directory, "KillProcess.dll"));
             foreach (string arg in args)
                 info.ArgumentList.Add(arg);
             using Process program = Process.Start(info);
@@ -91,6 +106,17 @@ namespace KillProcess.Tests
             string path = CopyOfSleep();
             Process process = Start(path);
             AssertKilled(Run("-exe", path), process);
+        }
+
+        [Fact]
+        public void ProcessesThatCannotBeKilledAreNamed()
+        {
+            string path = CopyOfSleep();
+            Process first = Start(path), second = Start(path);
+            Assert.Contains("Process could not be killed: " + first.Id, RunAsNobody("-pid", first.Id.ToString()));
+            string output = RunAsNobody("-name", Path.GetFileName(path));
+            Assert.Contains("Process could not be killed: " + first.Id, output);
+            Assert.Contains("Process could not be killed: " + second.Id, output);
         }
 
         [Fact]
